@@ -5,6 +5,13 @@ using System.Windows.Forms;
 using System.Drawing;
 
 namespace DBScriptMergeTool {
+	static class Program {
+		[STAThread]
+		static void Main() {
+			Application.Run(new FormDBScriptMerge());
+		}
+	}
+
 	public class FormDBScriptMerge : Form {
 		private FolderBrowserDialog folderBrowserDialog;
 		private SaveFileDialog saveFileDialog;
