@@ -39,66 +39,71 @@ namespace DBScriptMergeTool {
 			// Both buttons stay disabled until this click finishes, so a second merge cannot start
 			// while one is running.
 			this.buttonSelectFolder.Enabled=this.buttonConfirm.Enabled=false;
-			String path=this.textBoxScriptFolder.Text;
-			if(String.IsNullOrEmpty(path)) {
-				MessageBox.Show("清选择脚本所在目录！");
-				this.buttonSelectFolder.Enabled=this.buttonConfirm.Enabled=true;
-				return;
-			}
+			try {
+				String path=this.textBoxScriptFolder.Text;
+				if(String.IsNullOrEmpty(path)) {
+					MessageBox.Show("清选择脚本所在目录！");
+					this.buttonSelectFolder.Enabled=this.buttonConfirm.Enabled=true;
+					return;
+				}
 
-			DirectoryInfo scriptDirectory=new DirectoryInfo(path);
-			// Includes every subfolder, so scripts at any depth are merged together.
-			FileInfo[] scriptFiles=scriptDirectory.GetFiles("*.sql",SearchOption.AllDirectories);
-			//先执行一次排序
-			for(int x=0; x<scriptFiles.Length; x++) {
-				for(int y=x+1; y<scriptFiles.Length; y++) {
-					// Orders by file name only, ignoring subfolder, so "sub\002_b.sql" comes
-					// before "010_a.sql". The comparison is culture-sensitive.
-					if(String.Compare(scriptFiles[x].Name,scriptFiles[y].Name)>0) {
-						FileInfo temp=scriptFiles[x];
-						scriptFiles[x]=scriptFiles[y];
-						scriptFiles[y]=temp;
+				DirectoryInfo scriptDirectory=new DirectoryInfo(path);
+				// Includes every subfolder, so scripts at any depth are merged together.
+				FileInfo[] scriptFiles=scriptDirectory.GetFiles("*.sql",SearchOption.AllDirectories);
+				//先执行一次排序
+				for(int x=0; x<scriptFiles.Length; x++) {
+					for(int y=x+1; y<scriptFiles.Length; y++) {
+						// Orders by file name only, ignoring subfolder, so "sub\002_b.sql" comes
+						// before "010_a.sql". The comparison is culture-sensitive.
+						if(String.Compare(scriptFiles[x].Name,scriptFiles[y].Name)>0) {
+							FileInfo temp=scriptFiles[x];
+							scriptFiles[x]=scriptFiles[y];
+							scriptFiles[y]=temp;
+						}
+					}
+				}
+
+				//生成合并脚本
+				StringBuilder scriptBuilder=new StringBuilder(1024);
+				scriptBuilder.Append("--脚本合并程序作者：zhangsan；http://www.scripttool.example\r\n");
+				scriptBuilder.Append("--合并目录："+path+"\r\n");
+				scriptBuilder.Append("--合并日期："+DateTime.Now.ToString()+"\r\n");
+				foreach(FileInfo sourceFile in scriptFiles) {
+					StreamReader reader=new StreamReader(sourceFile.FullName);
+					using(reader) {
+						//添加文件路径头
+						String head="\r\n--"+sourceFile.FullName+"--\r\n";
+						scriptBuilder.Append(head);
+						scriptBuilder.Append(reader.ReadToEnd());
+						reader.Close();
+					}
+				}
+
+				// The whole merge is built in memory first. Cancelling this dialog discards it without
+				// writing anything.
+				DialogResult saveResult=this.saveFileDialog.ShowDialog();
+				if(DialogResult.OK==saveResult) {
+					Stream outputStream=null;
+					StreamWriter write=null;
+					try {
+						outputStream=this.saveFileDialog.OpenFile();
+						write=new StreamWriter(outputStream);
+						write.Write(scriptBuilder.ToString());
+						outputStream.Flush();
+					}
+					finally {
+						if(write!=null) {
+							write.Close();
+							write.Dispose();
+						}
+						if(outputStream!=null) {
+							outputStream.Close();
+						}
 					}
 				}
 			}
-
-			//生成合并脚本
-			StringBuilder scriptBuilder=new StringBuilder(1024);
-			scriptBuilder.Append("--脚本合并程序作者：zhangsan；http://www.scripttool.example\r\n");
-			scriptBuilder.Append("--合并目录："+path+"\r\n");
-			scriptBuilder.Append("--合并日期："+DateTime.Now.ToString()+"\r\n");
-			foreach(FileInfo sourceFile in scriptFiles) {
-				StreamReader reader=new StreamReader(sourceFile.FullName);
-				using(reader) {
-					//添加文件路径头
-					String head="\r\n--"+sourceFile.FullName+"--\r\n";
-					scriptBuilder.Append(head);
-					scriptBuilder.Append(reader.ReadToEnd());
-					reader.Close();
-				}
-			}
-
-			// The whole merge is built in memory first. Cancelling this dialog discards it without
-			// writing anything.
-			DialogResult saveResult=this.saveFileDialog.ShowDialog();
-			if(DialogResult.OK==saveResult) {
-				Stream outputStream=null;
-				StreamWriter write=null;
-				try {
-					outputStream=this.saveFileDialog.OpenFile();
-					write=new StreamWriter(outputStream);
-					write.Write(scriptBuilder.ToString());
-					outputStream.Flush();
-				}
-				finally {
-					if(write!=null) {
-						write.Close();
-						write.Dispose();
-					}
-					if(outputStream!=null) {
-						outputStream.Close();
-					}
-				}
+			catch(Exception ex) {
+				MessageBox.Show(ex.Message);
 			}
 
 			this.buttonSelectFolder.Enabled=this.buttonConfirm.Enabled=true;

@@ -127,14 +127,18 @@ namespace DBScriptMergeTool {
 			Assert.False(File.Exists(output));
 		}
 
+		// Both cases end with both buttons enabled again (Merge's last step).
 		[Fact]
-		public void EmptyBoxAsksForTheFolder() {
-			String message=null;
-			Merge("",f => {
+		public void EmptyOrMissingFolderIsReported() {
+			String message=null,missing=Path.Combine(Path.GetTempPath(),Path.GetRandomFileName());
+			Func<Form,bool> answer=f => {
 				message=(String)f.GetType().GetField("msgbox_text",BindingFlags.NonPublic|BindingFlags.Instance).GetValue(f);
 				return Click(f.AcceptButton);
-			});
+			};
+			Merge("",answer);
 			Assert.Equal("清选择脚本所在目录！",message);
+			Merge(missing,answer);
+			Assert.Contains(missing,message);
 		}
 	}
 }
