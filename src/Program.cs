@@ -69,8 +69,7 @@ namespace DBScriptMergeTool {
 				scriptBuilder.Append("--合并目录："+path+"\r\n");
 				scriptBuilder.Append("--合并日期："+DateTime.Now.ToString()+"\r\n");
 				foreach(FileInfo sourceFile in scriptFiles) {
-					StreamReader reader=new StreamReader(sourceFile.FullName);
-					using(reader) {
+					using(StreamReader reader=new StreamReader(sourceFile.FullName)) {
 						//添加文件路径头
 						String head="\r\n--"+sourceFile.FullName+"--\r\n";
 						scriptBuilder.Append(head);
